@@ -30,11 +30,11 @@ namespace DRAVALIN.Device
         private string strFocus = "FC0\r";
         private string strDown = "MNS:";
         private string strUp = "MFS:";
-        private string strPDown = "PNS:";
-        private string strPUp = "PFS:";
-        private string strSetGain = "GN:";
-        private string strSetExpTime = "EV:";
-        private string strSetScanTime = "SST:";
+        private string strPDown = "PNS";
+        private string strPUp = "PFS";
+        private string strSetGain = "GN";
+        private string strSetExpTime = "EV";
+        private string strSetScanTime = "SST";
         private string strSetBinary = "BDP\r";
         private string strFullFrame = "FD\r";
         private string strPatternPos = "PGO";
@@ -390,14 +390,14 @@ namespace DRAVALIN.Device
                 XmlElement xmlEle = m_Element as XmlElement;
                 if (null != xmlEle)
                 {
-                    LoadSpecificAttribute(xmlEle);
+                    LoadSpecificAttribute(xmlEle.SelectSingleNode("SpecificAtt") as XmlElement);
                 }
                 else
                 {
                     XElement xEle = m_Element as XElement;
                     if (null != xEle)
                     {
-                        LoadSpecificAttribute(xEle);
+                        LoadSpecificAttribute(xEle.Element("SpecificAtt"));
                     }
                 }
             }
@@ -422,6 +422,14 @@ namespace DRAVALIN.Device
                 {
                     xmlEle = xmlEle.SelectSingleNode("SpecificAtt") as XmlElement;
                     UpdateSpecificAttribute(xmlEle);
+                }
+                else
+                {
+                    XElement xEle = m_Element as XElement;
+                    if (null != xEle)
+                    {
+                        UpdateSpecificAttribute(xEle.Element("SpecificAtt"));
+                    }
                 }
             }
         }
