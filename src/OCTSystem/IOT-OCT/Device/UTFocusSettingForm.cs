@@ -44,6 +44,7 @@ namespace DRAVALIN.Device
                 else
                     m_Fields[i] = new TextBox();
                 m_Fields[i].Name = PARAMETERS[i];
+                m_Fields[i].Width = 180;
                 pLayout.Controls.Add(new Label { Text = PARAMETERS[i], AutoSize = true });
                 pLayout.Controls.Add(m_Fields[i]);
             }
