@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -68,11 +69,10 @@ namespace DRAVALIN.Device.Tests
             {
                 pHost.Device.ZMove(20, false, true);
                 Assert.Equal("OK", pHost.Next());
+                // each reply with "+" where FocusOK is set as it comes
+                pHost.Device.OnResponse = aReply => pHost.Replies.Add(aReply + (pHost.Device.FocusOK ? "+" : ""));
                 pHost.Device.ZFocus();
-                Assert.Equal(new[] { "10", "0", "J", "J", "J", "J" }, new[] { pHost.Next(), pHost.Next(), pHost.Next(), pHost.Next(), pHost.Next(), pHost.Next() });
-                Assert.False(pHost.Device.FocusOK);
-                Assert.Equal("J", pHost.Next());
-                Assert.True(pHost.Device.FocusOK);
+                Assert.Equal(new[] { "10", "0", "J", "J", "J", "J", "J+" }, Enumerable.Range(0, 7).Select(i => pHost.Next()));
 
                 pHost.Device.ZFocusEnd();
                 while (pHost.Next() != "OK")
@@ -104,7 +104,7 @@ namespace DRAVALIN.Device.Tests
                     Assert.Equal("No Read", pHost.Next());
                 });
                 Assert.Contains("time out", strLog);
-                Assert.Single(pHost.Messages);
+                Assert.True(pHost.Messages.TryTake(out _, 1000));
             }
         }
     }

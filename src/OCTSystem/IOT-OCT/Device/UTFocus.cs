@@ -447,8 +447,8 @@ namespace DRAVALIN.Device
             if (m_SerialPort != null && m_SerialPort.IsOpen)
             {
                 m_ReponseDone = false;
-                m_SerialPort.Send(strAF);
                 m_TextRead = 1;
+                m_SerialPort.Send(strAF);
             }
         }
 
