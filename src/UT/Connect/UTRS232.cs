@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
+using UT.Diagnostics;
 
 namespace UT.Connect
 {
@@ -95,29 +96,17 @@ namespace UT.Connect
 
             while (true)
             {
+                int iCount = 0;
                 try
                 {
-                    int iCount = m_Port.Read(pBuffer, 0, pBuffer.Length);
-                    foreach (char cRead in m_Port.Encoding.GetString(pBuffer, 0, iCount))
-                    {
-                        if (cRead == '\r')
-                        {
-                            m_WaitReply = false;
-                            if (null != m_OnResponse)
-                                m_OnResponse(strLine.ToString());
-                            strLine.Clear();
-                        }
-                        else if (cRead != '\n')
-                            strLine.Append(cRead);
-                    }
+                    iCount = m_Port.Read(pBuffer, 0, pBuffer.Length);
                 }
                 catch (TimeoutException)
                 {
                     if (m_WaitReply && Environment.TickCount - m_SendTime >= m_ReadTimeOut)
                     {
                         m_WaitReply = false;
-                        if (null != m_OnTimeOut)
-                            m_OnTimeOut(string.Format("{0}: no reply within {1} ms", m_Port.PortName, m_ReadTimeOut));
+                        Notify(m_OnTimeOut, string.Format("{0}: no reply within {1} ms", m_Port.PortName, m_ReadTimeOut));
                     }
                 }
                 catch (Exception)
@@ -125,6 +114,31 @@ namespace UT.Connect
                     // the port was closed
                     return;
                 }
+
+                foreach (char cRead in m_Port.Encoding.GetString(pBuffer, 0, iCount))
+                {
+                    if (cRead == '\r' && strLine.Length > 0)
+                    {
+                        m_WaitReply = false;
+                        Notify(m_OnResponse, strLine.ToString());
+                        strLine.Clear();
+                    }
+                    else if (cRead != '\r' && cRead != '\n')
+                        strLine.Append(cRead);
+                }
+            }
+        }
+
+        private void Notify(DelegateOnMessage pCallback, string aMessage)
+        {
+            try
+            {
+                if (null != pCallback)
+                    pCallback(aMessage);
+            }
+            catch (Exception ex)
+            {
+                UtLogHandler.Instance().HandleLog(LOG_TYPE.ERROR, new UtException(ex.GetBaseException().ToString()));
             }
         }
     }
