@@ -12,7 +12,6 @@ namespace DRAVALIN.Device
 
         public virtual object Element
         {
-            get { return m_Element; }
             set { m_Element = value; }
         }
 
