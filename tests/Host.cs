@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml.Linq;
 using DRAVALIN.Device;
 using Xunit;
@@ -49,10 +48,10 @@ namespace DRAVALIN.Device.Tests
             return pHost;
         }
 
-        public string Next(int iWait = 3000)
+        public string Next()
         {
             string strReply;
-            Assert.True(Replies.TryTake(out strReply, iWait), "no reply");
+            Assert.True(Replies.TryTake(out strReply, 3000), "no reply");
             return strReply;
         }
 
