@@ -59,6 +59,8 @@ namespace DRAVALIN.Device.Tests
             {
                 Assert.True(pHost.Device.SetParameter("BaudRate", "19200"));
                 Assert.Equal(19200, Get(pHost.Device, "BaudRate"));
+                pHost.Device.ReadTimeOut = 250;
+                Assert.Equal(250, Get(pHost.Device, "ReadTimeout"));
                 Assert.False(pHost.Device.SetParameter("Speed", 1));
             }
         }

@@ -362,7 +362,11 @@ namespace DRAVALIN.Device
         public int ReadTimeOut
         {
             get { return m_SerialPort.ReadTimeOut; }
-            set { m_SerialPort.ReadTimeOut = value; }
+            set
+            {
+                m_SerialPort.ReadTimeOut = value;
+                m_ReadTimeout = value;
+            }
         }
 
         public bool IsOpen
