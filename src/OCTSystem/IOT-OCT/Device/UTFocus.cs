@@ -150,7 +150,7 @@ namespace DRAVALIN.Device
                 m_SerialPort.BaudRate = m_BaudRate;
                 m_SerialPort.Parity = (Parity)m_Parity;
                 m_SerialPort.DataBits = m_DataBits;
-                m_SerialPort.StopBits = (StopBits)Enum.ToObject(typeof(StopBits), m_StopBits);
+                m_SerialPort.StopBits = (StopBits)m_StopBits;
                 m_SerialPort.ReadTimeOut = m_ReadTimeout;
                 m_SerialPort.OnResponse = HandleOnResponse;
                 m_SerialPort.OnTimeOut = HandleOnTimeOut;
